@@ -362,6 +362,7 @@ namespace UnityEngine.Tilemaps
             tiles[position] = tile;
         }
 
+        public void ClearAllTiles() => tiles.Clear();
         public TileBase GetTile(Vector3Int position) => tiles.GetValueOrDefault(position);
         public Vector3Int WorldToCell(Vector3 position) => new((int)MathF.Floor(position.x), (int)MathF.Floor(position.y), 0);
         public Vector3 GetCellCenterWorld(Vector3Int position) => new(position.x + 0.5f, position.y + 0.5f, 0);
