@@ -143,7 +143,8 @@ public class GameTests
         PlayerLoop.RunFrame();
         var beetles = Object.FindObjectsOfType<RhinoBeetle>(true).Select(beetle => beetle.gameObject).ToList();
         Assert.Equal(beetles, NetworkServer.spawned);
-        Assert.All(beetles, beetle => Assert.Contains(Land, map => map.GetTile(map.WorldToCell(beetle.transform.position)) != null));
+        var land = Land;
+        Assert.All(beetles, beetle => Assert.Contains(land, map => map.GetTile(map.WorldToCell(beetle.transform.position)) != null));
         Find<CustomNetworkManager>("NetworkManager").StopHost();
     }
 
@@ -153,10 +154,11 @@ public class GameTests
         StartGame("5");
         var player = GameObject.Find("Player").transform;
         var beetle = GameObject.FindGameObjectsWithTag("NPC").OrderBy(npc => Vector3.Distance(npc.transform.position, player.position)).First().transform;
-        var cell = Land[0].WorldToCell(beetle.position);
+        var land = Land;
+        var cell = land[0].WorldToCell(beetle.position);
         void Paint(int radius)
         {
-            foreach (var map in Land)
+            foreach (var map in land)
             {
                 map.ClearAllTiles();
                 for (int x = -radius; x <= radius; x++)
@@ -172,7 +174,7 @@ public class GameTests
         {
             float x = beetle.position.x;
             PlayerLoop.RunFrame();
-            Assert.Equal(cell, Land[0].WorldToCell(beetle.position));
+            Assert.Equal(cell, land[0].WorldToCell(beetle.position));
             if (beetle.position.x != x)
                 Assert.Equal(beetle.position.x < x ? -1 : 1, beetle.localScale.x);
             scales.Add(beetle.localScale.x);
