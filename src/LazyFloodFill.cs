@@ -476,7 +476,7 @@ public class LazyFloodFill : NetworkBehaviour
     
     private int FloodFill(int actual, int izq, int der, int arr, int abj)
     {
-        bool decision = UnityEngine.Random.Range(0,indiceDeProb) > (indiceDeProb/2);
+        bool decision = UnityEngine.Random.Range(0f,indiceDeProb) > (indiceDeProb/2f);
 
         if(actual == 0)
         {

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Mirror;
 using TMPro;
 using UnityEngine;
@@ -117,6 +118,16 @@ public class GameTests
         AssertPainted(first);
         foreach (string nature in new[] { "Nature", "NatureNotCollider", "NatureNotColliderUp" })
             Assert.NotEqual(default, Find<Tilemap>(nature).cellBounds);
+
+        // Con el índice por defecto del script (1) los biomas también se extienden desde sus semillas
+        var game = SceneManager.scenesInBuild["Game"];
+        SceneManager.scenesInBuild["Game"] = () =>
+        {
+            game();
+            typeof(LazyFloodFill).GetField("indiceDeProb", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Find<LazyFloodFill>("LazyFloodFill"), 1);
+        };
+        StartGame("3");
+        Assert.True(File.ReadAllText(path).Split(',', '\n').Count(biome => biome != "0") > 1000);
     }
 
     [Fact]

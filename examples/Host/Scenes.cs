@@ -45,7 +45,7 @@ public static class Scenes
             var world = new GameObject("LazyFloodFill").AddComponent<LazyFloodFill>();
             foreach (var (name, map) in maps)
                 Set(world, name, map);
-            // Con 1 el FloodFill nunca se extiende
+            // Con 1 casi no hay semillas de bioma
             Set(world, "indiceDeProb", 10);
             world.bordes = Tiles(7);
             world.nature = Tiles(8);
