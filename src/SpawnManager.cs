@@ -17,7 +17,7 @@ public class SpawnManager : NetworkBehaviour
 
     public void SpawnObjects()
     {
-        spawnProbability = spawnProbability * 0.01F;
+        float probability = spawnProbability * 0.01F;
         if ((prefabsToSpawn != null) && (tilemaps != null))
         {
             foreach (Tilemap tilemap in tilemaps)
@@ -30,7 +30,7 @@ public class SpawnManager : NetworkBehaviour
                         Vector3Int cellPosition = new Vector3Int(x, y, 0);
                         Vector3 worldPosition = tilemap.GetCellCenterWorld(cellPosition);
 
-                        if (tilemap.GetTile(cellPosition) != null && Random.value < spawnProbability)
+                        if (tilemap.GetTile(cellPosition) != null && Random.value < probability)
                         {
                             GameObject prefabToSpawn = prefabsToSpawn[Random.Range(0, prefabsToSpawn.Count)];
                             NetworkServer.Spawn(Instantiate(prefabToSpawn, worldPosition, Quaternion.identity));

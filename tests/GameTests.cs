@@ -156,6 +156,11 @@ public class GameTests
         Assert.Equal(beetles, NetworkServer.spawned);
         var land = Land;
         Assert.All(beetles, beetle => Assert.Contains(land, map => map.GetTile(map.WorldToCell(beetle.transform.position)) != null));
+
+        // Una segunda llamada crea tantos como la primera, no cien veces menos
+        int count = NetworkServer.spawned.Count;
+        Find<SpawnManager>("SpawnManager").SpawnObjects();
+        Assert.InRange(NetworkServer.spawned.Count - count, count / 2, count * 2);
         Find<CustomNetworkManager>("NetworkManager").StopHost();
     }
 
