@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Mirror;
 using TMPro;
 using UnityEngine;
@@ -124,7 +123,7 @@ public class GameTests
         SceneManager.scenesInBuild["Game"] = () =>
         {
             game();
-            typeof(LazyFloodFill).GetField("indiceDeProb", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Find<LazyFloodFill>("LazyFloodFill"), 1);
+            Scenes.Set(Find<LazyFloodFill>("LazyFloodFill"), "indiceDeProb", 1);
         };
         StartGame("3");
         Assert.True(File.ReadAllText(path).Split(',', '\n').Count(biome => biome != "0") > 1000);

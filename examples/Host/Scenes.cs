@@ -75,6 +75,6 @@ public static class Scenes
     // Tiles en blanco en lugar del arte
     static TileBase[] Tiles(int count) => Enumerable.Range(0, count).Select(_ => new TileBase()).ToArray();
 
-    static void Set(object target, string field, object value) =>
+    public static void Set(object target, string field, object value) =>
         target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
 }
