@@ -184,7 +184,7 @@ public class LazyFloodFill : NetworkBehaviour
 
                 if(LazyBoolFill(i,j))
                 {
-                    matrix[i,j] = (int)Random.Range(0,bordes.Length);
+                    matrix[i,j] = Random.Range(0,bordes.Length);
                 }
                 else
                 {
