@@ -126,11 +126,11 @@ public class LazyFloodFill : NetworkBehaviour
     [Command]
     public void CmdEnviarDatosDelMapa(string matriz)
     {
-        RcpRecibirDatos(matriz);
+        RpcRecibirDatos(matriz);
     }
 
     [ClientRpc]
-    void RcpRecibirDatos(string matriz)
+    void RpcRecibirDatos(string matriz)
     {
         this.mapString = matriz;
     }
